@@ -99,6 +99,10 @@ public class DeviceService : IDeviceService
                 observer.OnError(e);
             }
 
+            // The loop keeps to this connection's port: the field may hold a newer one by the time
+            // the loop runs.
+            var serialPort = _serialPort;
+
             // The read loop runs on a background scheduler and blocks in ReadLine until a newline
             // arrives. Closing the port makes ReadLine throw, which ends the loop. That error is
             // only logged and is not passed to the observer.
@@ -106,9 +110,9 @@ public class DeviceService : IDeviceService
             {
                 try
                 {
-                    while (_serialPort.IsOpen)
+                    while (serialPort.IsOpen)
                     {
-                        var readLine = _serialPort.ReadLine();
+                        var readLine = serialPort.ReadLine();
                         // The trailing carriage return is stripped: with the default "\n" newline,
                         // "ABC\r\n" yields "ABC".
                         observer.OnNext(readLine.TrimEnd('\r'));
@@ -166,5 +170,6 @@ public class DeviceService : IDeviceService
 
     public void Dispose()
     {
+        _scannerSubscription?.Dispose();
     }
 }
