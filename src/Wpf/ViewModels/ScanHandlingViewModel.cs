@@ -101,6 +101,11 @@ namespace ZallaTix.Sdk.Wpf.ViewModels
                 }), RxApp.MainThreadScheduler);
         }
         
+        private void CloseForm()
+        {
+            (HostScreen as AppRouterScreen)?.View?.Close();
+        }
+
         public void Dispose()
         {
             _disposables?.Dispose();

@@ -97,6 +97,11 @@ namespace ZallaTix.Sdk.Wpf.ViewModels
             }
         }
         
+        private void CloseForm()
+        {
+            (HostScreen as AppRouterScreen)?.View?.Close();
+        }
+
         public void Dispose()
         {
             _disposables?.Dispose();

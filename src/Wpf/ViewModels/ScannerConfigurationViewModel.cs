@@ -9,7 +9,7 @@ using Plugin.Sdk.Wpf.Controls;
 using Plugin.Sdk.Wpf.Interfaces;
 using Plugin.Sdk.Wpf.ViewModels;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Serilog;
 using ZallaTix.Sdk.Interfaces;
 using ZallaTix.Sdk.Models;
@@ -38,11 +38,11 @@ namespace ZallaTix.Sdk.Wpf.ViewModels
         public ReactiveCommand<Unit, Unit> ShowScannerInfoCommand { get; }
         public ReactiveCommand<Unit, Unit> CheckScannerCommand { get; }
         
-        [Reactive] public string ScannerStatusMessage { get; set; }
-        [Reactive] public StatusPanelState ScannerStatusState { get; set; }
+        [Reactive] public partial string ScannerStatusMessage { get; set; }
+        [Reactive] public partial StatusPanelState ScannerStatusState { get; set; }
         
-        [Reactive] public string SelectedScanner { get; set; }
-        [Reactive] public IReadOnlyList<string> Scanners { get; set; }
+        [Reactive] public partial string SelectedScanner { get; set; }
+        [Reactive] public partial IReadOnlyList<string> Scanners { get; set; }
         
         private readonly CompositeDisposable _disposables = new CompositeDisposable();
 
@@ -147,6 +147,11 @@ namespace ZallaTix.Sdk.Wpf.ViewModels
                 Close();
             }, RxApp.MainThreadScheduler);
         }
+        private void CloseForm()
+        {
+            ((AppRouterScreen)HostScreen).Hide(this);
+        }
+
         private void Close()
         {
             try

@@ -7,7 +7,7 @@ using System.Reactive.Threading.Tasks;
 using System.Windows.Threading;
 using Plugin.Sdk.Wpf.ViewModels;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Serilog;
 using ZallaTix.Sdk.Models;
 
@@ -17,7 +17,7 @@ namespace ZallaTix.Sdk.Wpf.ViewModels;
 /// Settings screen for the QR payment service. Fields are copied from the given configuration once,
 /// and changes reach the caller only through Save.
 /// </summary>
-public class YQPayConfigurationViewModel : ReactiveObject, IRoutableViewModel, IDisposable
+public partial class YQPayConfigurationViewModel : ReactiveObject, IRoutableViewModel, IDisposable
 {
     private readonly ILogger          _logger;
     private readonly Action<Exception> _onError;
@@ -35,19 +35,19 @@ public class YQPayConfigurationViewModel : ReactiveObject, IRoutableViewModel, I
     public ReactiveCommand<Unit, Unit> SaveCommand  { get; }
     
     [Reactive]
-    public string Server { get; set; }
+    public partial string Server { get; set; }
 
     [Reactive]
-    public string SoftwareAuth { get; set; }
+    public partial string SoftwareAuth { get; set; }
 
     [Reactive]
-    public string AuthorizationToken { get; set; }
+    public partial string AuthorizationToken { get; set; }
 
     [Reactive]
-    public string BranchId { get; set; }
+    public partial string BranchId { get; set; }
 
     [Reactive]
-    public string OrderPrefix { get; set; }
+    public partial string OrderPrefix { get; set; }
 
     private readonly CompositeDisposable _disposables = new();
 
@@ -86,6 +86,7 @@ public class YQPayConfigurationViewModel : ReactiveObject, IRoutableViewModel, I
     {
         var configuration = new YPayConfiguration()
         {
+            Server = Server,
             AuthorizationToken = AuthorizationToken,
             BranchId = BranchId,
             OrderPrefix = OrderPrefix,
