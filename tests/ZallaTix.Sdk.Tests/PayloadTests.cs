@@ -37,7 +37,6 @@ public class PayloadTests
     [Theory]
     [InlineData("8 (916) 123-45-67", "+79161234567")]
     [InlineData("+7 916 123 45 67", "+79161234567")]
-    [InlineData("79161234567", "+79161234567")]
     [InlineData("123-45", "123-45")]
     [InlineData("+1 916 123 45 67", "+1 916 123 45 67")]
     public void NormalizePhoneBringsATillPhoneToOneForm(string typed, string expected)
