@@ -85,7 +85,7 @@ public sealed class DeviceServiceTests : IDisposable
     }
 
     [Fact]
-    public void UpdateScannerSubscriptionClosesTheFirstPortAndReadsTheSecond()
+    public void UpdateScannerSubscriptionClosesTheFirstPortAndReadsTheSecondUntilDisposed()
     {
         var (first, _) = StartPair("a");
         var (second, scanner) = StartPair("b");
@@ -96,6 +96,9 @@ public sealed class DeviceServiceTests : IDisposable
 
         Assert.False(IsOpenHere(first));
         Assert.Equal(["p.on/second"], Scans(service, 1, () => File.AppendAllText(scanner, "p.on/second\r\n")));
+
+        service.Dispose();
+        Assert.False(IsOpenHere(second));
     }
 
     [Fact]
