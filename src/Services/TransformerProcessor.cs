@@ -40,8 +40,7 @@ public class TransformerProcessor
 
             // The value is converted and then reverted, and what Revert returns is the result.
             var transform = transformer.Convert(input);
-            var revert    = transformer.Revert(transform);
-            return revert;
+            return transformer.Revert(transform);
         }
         catch (Exception e)
         {
