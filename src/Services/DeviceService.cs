@@ -70,9 +70,9 @@ public class DeviceService : IDeviceService
         _logger.Error(ex, "[{service}] Scanner subscription error", nameof(DeviceService));
     }
 
-    private void OnScan(string obj)
+    private void OnScan(string scanValue)
     {
-        _scanReceived.OnNext(obj);
+        _scanReceived.OnNext(scanValue);
     }
 
     /// <summary>
