@@ -63,7 +63,7 @@ namespace ZallaTix.Sdk.Wpf.ViewModels
                     Dispatcher.Invoke(() =>
                     {
                         _onError.Invoke(new CancellationOperationException(
-                            $"PaymentConfirmViewModel User select Cancel button"));
+                            "PaymentConfirmViewModel User select Cancel button"));
                         Close();
                     });
                 }), RxApp.MainThreadScheduler);
